@@ -1,0 +1,86 @@
+using FendaVia.Em2s;
+using FendaVia.Em2s.TimeSeries;
+using FendaVia.Influx.AreaHydraulicIndicators.Compute;
+using Lordetro.Em2s.Application.TimeSeries;
+using Lordetro.Em2s.Application.Configuration;
+using FendaVia.Influx.Shared.Influx;
+
+namespace FendaVia.Influx.AreaHydraulicIndicators;
+
+internal class HydraulicFlowComputeResultSaver
+{
+    private static readonly Dictionary<string, string> TagForComputationType = new()
+    {
+        { "InflowType", AreaAutoConfigurator.InflowsTag},
+        { "InflowModelType", AreaAutoConfigurator.InflowsTag},
+        { "OutflowType", AreaAutoConfigurator.OutflowsTag},
+        { "OutflowModelType", AreaAutoConfigurator.OutflowsTag},
+        { "InflowVolumeType", AreaAutoConfigurator.AreaIncomingVolumeTag},
+        { "InflowVolumeModelType", AreaAutoConfigurator.AreaIncomingVolumeTag},
+        { "OutflowVolumeType", AreaAutoConfigurator.AreaOutgoingVolumeTag},
+        { "OutflowVolumeModelType", AreaAutoConfigurator.AreaOutgoingVolumeTag}
+    };
+
+    public static string GetTagFromComputationType(string computationType)
+    {
+        return TagForComputationType[computationType];
+    }
+
+    public async Task CleanObservedAttachedTimeSeriesAsync(HydraulicFlowComputeQuery query, CancellationToken cancellationToken)
+    {
+        query.IsNotNull();
+        query.Area.IsNotNull();
+
+        var observedTimeSeries = query.Area.GetAttachedScalarTimeSeries(TagForComputationType[query.Type]);
+        if (observedTimeSeries != null)
+        {
+            await observedTimeSeries.DeleteDataSamplesAsync(new DataSamplesDeletionCriteria(query.StartTime, query.EndTime), cancellationToken).ConfigureAwait(false); ;
+        }
+    }
+
+    public async Task SaveResultAsync(HydraulicComputeResultBase result, IComputeDispatcher dispatcher, CancellationToken cancellationToken = default)
+    {
+        result.IsNotNull();
+        dispatcher.IsNotNull();
+
+        var timeSeries = result.Area.GetAttachedScalarTimeSeries(TagForComputationType[result.Type]);
+        await SaveObsResultAsync(timeSeries, result, dispatcher, cancellationToken).ConfigureAwait(false);
+
+        if (result is HydraulicForecastComputeResult forecastResult)
+        {
+            await SaveForecastResultAsync(timeSeries, forecastResult, dispatcher, cancellationToken).ConfigureAwait(false);
+        }
+    }
+
+    private static async Task SaveObsResultAsync(ScalarTimeSeries timeSeries, HydraulicComputeResultBase result, IComputeDispatcher dispatcher, CancellationToken cancellationToken = default)
+    {
+        var samplesToSave = GetObsSamplesToSave(result);
+        if (samplesToSave.Length > 0)
+        {
+            await timeSeries.SaveDataSamplesAsync(samplesToSave, cancellationToken).ConfigureAwait(false);
+            dispatcher.AppendObservedCompute(samplesToSave, timeSeries);
+        }
+    }
+
+    private static async Task SaveForecastResultAsync(ScalarTimeSeries timeSeries, HydraulicForecastComputeResult result, IComputeDispatcher dispatcher, CancellationToken cancellationToken = default)
+    {
+        if (result.ForecastDataSamples != null)
+        {
+            foreach (var forecast in result.ForecastDataSamples)
+            {
+                await timeSeries.SaveForecastDataSamplesAsync(forecast, cancellationToken).ConfigureAwait(false);
+                dispatcher.AppendForecastCompute(forecast.DataSamples, forecast.Forecast.Time, timeSeries);
+            }
+        }
+    }
+
+    private static DataSample<double>[] GetObsSamplesToSave(HydraulicComputeResultBase result)
+    {
+        if (result.Samples == null)
+        {
+            return Array.Empty<DataSample<double>>();
+        }
+
+        return result.Samples.Where(s => s.Time >= result.Start && s.Time <= result.End).ToArray();
+    }
+}
