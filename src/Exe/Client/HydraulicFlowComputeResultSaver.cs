@@ -2,7 +2,6 @@ using FendaVia.Em2s;
 using FendaVia.Em2s.TimeSeries;
 using FendaVia.Influx.AreaHydraulicIndicators.Compute;
 using Lordetro.Em2s.Application.TimeSeries;
-using Lordetro.Em2s.Application.Configuration;
 using FendaVia.Influx.Shared.Influx;
 
 namespace FendaVia.Influx.AreaHydraulicIndicators;

@@ -1,5 +1,4 @@
 using FendaVia.Em2s.TimeSeries;
-using FendaVia.Em2s.TimeSeries.Collections;
 using FendaVia.Em2s.TimeSeries.ForecastData;
 
 namespace FendaVia.Influx.AreaHydraulicIndicators;

@@ -1,11 +1,8 @@
-using Influx.Shared.Influx.TimeSeries;
 using FendaVia.Em2s;
 using FendaVia.Em2s.TimeSeries;
 using FendaVia.Em2s.TimeSeries.ForecastData;
 using FendaVia.Em2s.TimeSeries.FunctionExtensions;
 using FendaVia.Influx.AreaHydraulicIndicators.Compute;
-using FendaVia.Influx.AreaHydraulicIndicators.Logging;
-using FendaVia.Influx.Core.Logging;
 using FendaVia.Influx.Shared.Extensions;
 using FendaVia.Influx.Shared.Influx.TimeSeries;
 using FendaVia.Influx.TimeSeries;

@@ -1,4 +1,3 @@
-using FendaVia.Influx.Common;
 
 namespace FendaVia.Influx.AreaHydraulicIndicators;
 
