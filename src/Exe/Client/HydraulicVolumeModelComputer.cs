@@ -50,7 +50,7 @@ internal class HydraulicVolumeModelComputer : HydraulicVolumeComputerBase
             }
         }
 
-        if (correspondingResult != null)
+        if (correspondingResult != null && correspondingResult.Samples.Any())
         {
             lastTimeOfCorrespondingObserved = lastTimeOfCorrespondingObserved.Max(correspondingResult.Samples.Max(sample => sample.Time));
         }
