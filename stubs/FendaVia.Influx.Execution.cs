@@ -2,6 +2,7 @@
 using FendaVia.Em2s.Configuration;
 using FendaVia.Em2s.TimeSeries;
 using FendaVia.Em2s.TimeSeries.FunctionExtensions;
+using FendaVia.Influx.TimeSeries;
 using Lordetro.Em2s.Application.TimeSeries;
 
 namespace FendaVia.Influx.Execution;
@@ -52,12 +53,12 @@ public static class ModelIndicatorsHelper
     {
         var flows = samples.ToList();
         var volumes = new List<DataSample<double>>();
-        for (var time = start; time < end; time += step)
+        foreach (var interval in ComputePeriod.Create(start, end, step).Intervals)
         {
-            var volume = ScalarMathMethods.Integral(time, time + step, flows, TimeSpan.Zero, IntegralOrder.Right);
+            var volume = ScalarMathMethods.Integral(interval.StartTime, interval.EndTime, flows, TimeSpan.Zero, IntegralOrder.Right);
             if (volume.HasValue)
             {
-                volumes.Add(new DataSample<double>(time, volume.Value, DataSampleStatus.Valid));
+                volumes.Add(new DataSample<double>(interval.StartTime, volume.Value, DataSampleStatus.Valid));
             }
         }
 

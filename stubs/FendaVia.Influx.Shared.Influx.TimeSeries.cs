@@ -1,5 +1,6 @@
 // Stand-in for the Influx host (not the real one): sample helpers.
 using FendaVia.Em2s.TimeSeries;
+using FendaVia.Influx.TimeSeries;
 using FendaVia.Influx.TimeSeries.FunctionExtensions;
 
 namespace FendaVia.Influx.Shared.Influx.TimeSeries;
@@ -20,13 +21,13 @@ public static class InfluxDataSampleHelper
         AggregationFunction function, IEnumerable<DataSample<double>> samples, CancellationToken cancellationToken)
     {
         var result = new List<DataSample<double>>();
-        for (var time = start; time < end; time += step)
+        foreach (var interval in ComputePeriod.Create(start, end, step).Intervals)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            var inside = samples.Where(sample => sample.Time >= time && sample.Time < time + step).ToList();
+            var inside = samples.Where(sample => sample.Time >= interval.StartTime && sample.Time < interval.EndTime).ToList();
             if (inside.Count > 0)
             {
-                result.Add(new DataSample<double>(time, inside.Max(sample => sample.Value), DataSampleStatus.Valid));
+                result.Add(new DataSample<double>(interval.StartTime, inside.Max(sample => sample.Value), DataSampleStatus.Valid));
             }
         }
 
