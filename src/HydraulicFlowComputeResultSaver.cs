@@ -10,14 +10,14 @@ internal class HydraulicFlowComputeResultSaver
 {
     private static readonly Dictionary<string, string> TagForComputationType = new()
     {
-        { "InflowType", AreaAutoConfigurator.InflowsTag},
-        { "InflowModelType", AreaAutoConfigurator.InflowsTag},
-        { "OutflowType", AreaAutoConfigurator.OutflowsTag},
-        { "OutflowModelType", AreaAutoConfigurator.OutflowsTag},
-        { "InflowVolumeType", AreaAutoConfigurator.AreaIncomingVolumeTag},
-        { "InflowVolumeModelType", AreaAutoConfigurator.AreaIncomingVolumeTag},
-        { "OutflowVolumeType", AreaAutoConfigurator.AreaOutgoingVolumeTag},
-        { "OutflowVolumeModelType", AreaAutoConfigurator.AreaOutgoingVolumeTag}
+        { HydraulicSeriesTask.InflowType, AreaAutoConfigurator.InflowsTag},
+        { HydraulicSeriesTask.InflowModelType, AreaAutoConfigurator.InflowsTag},
+        { HydraulicSeriesTask.OutflowType, AreaAutoConfigurator.OutflowsTag},
+        { HydraulicSeriesTask.OutflowModelType, AreaAutoConfigurator.OutflowsTag},
+        { HydraulicSeriesTask.InflowVolumeType, AreaAutoConfigurator.AreaIncomingVolumeTag},
+        { HydraulicSeriesTask.InflowVolumeModelType, AreaAutoConfigurator.AreaIncomingVolumeTag},
+        { HydraulicSeriesTask.OutflowVolumeType, AreaAutoConfigurator.AreaOutgoingVolumeTag},
+        { HydraulicSeriesTask.OutflowVolumeModelType, AreaAutoConfigurator.AreaOutgoingVolumeTag}
     };
 
     public static string GetTagFromComputationType(string computationType)

@@ -16,8 +16,8 @@ internal class HydraulicVolumeModelComputer : HydraulicVolumeComputerBase
     private readonly TimeSpan forecastHorizon;
     private readonly Dictionary<string, string> modelFlowTypeToFlowObservedType = new Dictionary<string, string>
     {
-        { "InflowModelType", "InflowType" },
-        { "OutflowModelType", "OutflowType" }
+        { HydraulicSeriesTask.InflowModelType, HydraulicSeriesTask.InflowType },
+        { HydraulicSeriesTask.OutflowModelType, HydraulicSeriesTask.OutflowType }
     };
 
     public HydraulicVolumeModelComputer(TimeSpan forecastHorizon)
