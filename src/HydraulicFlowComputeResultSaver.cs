@@ -1,6 +1,5 @@
 using FendaVia.Em2s;
 using FendaVia.Em2s.TimeSeries;
-using FendaVia.Influx.AreaHydraulicIndicators.Compute;
 using Lordetro.Em2s.Application.TimeSeries;
 using FendaVia.Influx.Shared.Influx;
 
@@ -33,7 +32,7 @@ internal class HydraulicFlowComputeResultSaver
         var observedTimeSeries = query.Area.GetAttachedScalarTimeSeries(TagForComputationType[query.Type]);
         if (observedTimeSeries != null)
         {
-            await observedTimeSeries.DeleteDataSamplesAsync(new DataSamplesDeletionCriteria(query.StartTime, query.EndTime), cancellationToken).ConfigureAwait(false); ;
+            await observedTimeSeries.DeleteDataSamplesAsync(new DataSamplesDeletionCriteria(query.StartTime, query.EndTime), cancellationToken).ConfigureAwait(false);
         }
     }
 

@@ -2,7 +2,6 @@ using FendaVia.Em2s;
 using FendaVia.Em2s.TimeSeries;
 using FendaVia.Em2s.TimeSeries.ForecastData;
 using FendaVia.Influx.AreaHydraulicIndicators.Compute;
-using System.Collections;
 
 namespace FendaVia.Influx.AreaHydraulicIndicators;
 

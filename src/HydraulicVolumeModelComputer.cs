@@ -7,7 +7,6 @@ using FendaVia.Influx.Shared.Extensions;
 using FendaVia.Influx.Shared.Influx.TimeSeries;
 using FendaVia.Influx.TimeSeries;
 using FendaVia.Influx.TimeSeries.FunctionExtensions;
-using System.Collections;
 
 namespace FendaVia.Influx.AreaHydraulicIndicators;
 
