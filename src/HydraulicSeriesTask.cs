@@ -100,16 +100,14 @@ public class HydraulicSeriesTask : ITask
         allAreas.AddRange(entityStore.GetEntities<CatchmentCollectionArea>());
         allAreas.AddRange(entityStore.GetEntities<CollectionSystemBase>());
 
-        foreach (IArea are in allAreas)
+        foreach (IArea area in allAreas)
         {
-            HydraulicAttachedProperty hap = ((IInfluxEntity)are).GetAttachedProperty<HydraulicAttachedProperty>();
-            if (hap != null && hap.HasAnyFlow)
+            HydraulicAttachedProperty hydraulicProperty = ((IInfluxEntity)area).GetAttachedProperty<HydraulicAttachedProperty>();
+            if (hydraulicProperty != null && hydraulicProperty.HasAnyFlow)
             {
                 // from attached flows -> timeserie need computation
-                IList<FlowMeter> inflows = hap.Inflows;
-                IList<FlowMeter> outflows = hap.Outflows;
-                computeDependencies.AddRange(PrepareComputeDependencies(influxSettingsService, are, inflows, InflowType, InflowModelType));
-                computeDependencies.AddRange(PrepareComputeDependencies(influxSettingsService, are, outflows, OutflowType, OutflowModelType));
+                computeDependencies.AddRange(PrepareComputeDependencies(influxSettingsService, area, hydraulicProperty.Inflows, InflowType, InflowModelType));
+                computeDependencies.AddRange(PrepareComputeDependencies(influxSettingsService, area, hydraulicProperty.Outflows, OutflowType, OutflowModelType));
             }
         }
 
@@ -122,27 +120,27 @@ public class HydraulicSeriesTask : ITask
         string observedType, string modelType)
     {
         List<HydraulicComputationDependency> dependencies = new();
-        foreach (FlowMeter inflow in flowMeters)
+        foreach (FlowMeter flowMeter in flowMeters)
         {
-            if (inflow.FlowTimeSeries == null)
+            if (flowMeter.FlowTimeSeries == null)
             {
-                if (inflow.ModelFlowTimeSeries != null)
+                if (flowMeter.ModelFlowTimeSeries != null)
                 {
-                    dependencies.Add(new HydraulicComputationDependency { Area = area, TimeSeries = inflow.ModelFlowTimeSeries, Type = modelType });
+                    dependencies.Add(new HydraulicComputationDependency { Area = area, TimeSeries = flowMeter.ModelFlowTimeSeries, Type = modelType });
                     if (area is InfluxEntity influxArea && influxSettingsService.UseVirtualFlowmeterForAreaIndicatorsInSettings(influxArea))
                     {
-                        dependencies.Add(new HydraulicComputationDependency { Area = area, TimeSeries = inflow.ModelFlowTimeSeries, Type = observedType });
+                        dependencies.Add(new HydraulicComputationDependency { Area = area, TimeSeries = flowMeter.ModelFlowTimeSeries, Type = observedType });
                     }
                 }
             }
             else
             {
                 dependencies.Add(new HydraulicComputationDependency
-                    { Area = area, TimeSeries = inflow.FlowTimeSeries, Type = observedType });
-                if (inflow.ModelFlowTimeSeries != null)
+                    { Area = area, TimeSeries = flowMeter.FlowTimeSeries, Type = observedType });
+                if (flowMeter.ModelFlowTimeSeries != null)
                 {
                     dependencies.Add(new HydraulicComputationDependency 
-                        { Area = area, TimeSeries = inflow.ModelFlowTimeSeries, Type = modelType });
+                        { Area = area, TimeSeries = flowMeter.ModelFlowTimeSeries, Type = modelType });
                 }
             }
         }
@@ -152,10 +150,8 @@ public class HydraulicSeriesTask : ITask
 
     private async Task ComputeSeriesAsync(TimeSeriesTrackerChangeSet changeSet, IComputeDispatcher dispatcher, IInfluxTaskExecutionContext context)
     {
-        IEnumerable<HydraulicFlowComputeQuery> computeQueries = 
-           await GetComputeQueriesFromTrackerChangesAsync(changeSet, context.ServiceProvider.GetService<ITimeService>(), context.CancellationToken).ConfigureAwait(false);
-
-        HydraulicFlowComputeQuery[] queries = computeQueries.ToArray();
+        HydraulicFlowComputeQuery[] queries =
+           (await GetComputeQueriesFromTrackerChangesAsync(changeSet, context.ServiceProvider.GetService<ITimeService>(), context.CancellationToken).ConfigureAwait(false)).ToArray();
 
         context.CancellationToken.ThrowIfCancellationRequested();
 
@@ -196,23 +192,23 @@ public class HydraulicSeriesTask : ITask
 
             HydraulicForecastComputeResult flowResult = flowResultModel[i];
             string correspondingObservedType = modelTypeToObsType[flowResult.Type];
-            HydraulicObservedComputeResult correspondingObsVolResult =
+            HydraulicObservedComputeResult correspondingObsFlowResult =
                 flowResultObs.SingleOrDefault(result => result.Type == correspondingObservedType && result.Area == flowResult.Area);
-            if (correspondingObsVolResult == null)
+            if (correspondingObsFlowResult == null)
             {
                 // no obs volume already computed (because no obs flow exists) 
                 IEnumerable<ScalarTimeSeries> series = computeDependencies.Where(cd => cd.Type == correspondingObservedType && cd.Area == flowResult.Area).SelectNonNull(cd => cd.TimeSeries);
 
                 var query = new HydraulicFlowComputeQuery(new IntervalTime(flowResult.Start, flowResult.End), series)
-                    { Area = flowResult.Area, Type = modelTypeToObsType[flowResult.Type] };
+                    { Area = flowResult.Area, Type = correspondingObservedType };
                 var computer = new HydraulicFlowComputer();
-                correspondingObsVolResult = await computer.ComputeAsync(query, context.CancellationToken);
+                correspondingObsFlowResult = await computer.ComputeAsync(query, context.CancellationToken);
             }
 
             if (flowResult.ForecastDataSamples.Any())
             {
                 volumeResults.Add(
-            await ComputeVolumeModelAsync(flowResult, correspondingObsVolResult, context.CancellationToken).ConfigureAwait(false));
+            await ComputeVolumeModelAsync(flowResult, correspondingObsFlowResult, context.CancellationToken).ConfigureAwait(false));
             }
 
             context.Progress.ReportProgress(40.0 + (i + 1) * 20.0 / flowResultModel.Count);
