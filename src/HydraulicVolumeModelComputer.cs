@@ -121,11 +121,11 @@ internal class HydraulicVolumeModelComputer : HydraulicVolumeComputerBase
             return forecastTime;
         }
 
-        var forecastTimeWithoutMinutesAndSeconds = forecastTime.AddHours(1);
-        return new DateTime(forecastTimeWithoutMinutesAndSeconds.Year,
-                            forecastTimeWithoutMinutesAndSeconds.Month,
-                            forecastTimeWithoutMinutesAndSeconds.Day,
-                            forecastTimeWithoutMinutesAndSeconds.Hour,
+        var nextHour = forecastTime.AddHours(1);
+        return new DateTime(nextHour.Year,
+                            nextHour.Month,
+                            nextHour.Day,
+                            nextHour.Hour,
                             0,
                             0,
                             DateTimeKind.Utc);
@@ -135,9 +135,7 @@ internal class HydraulicVolumeModelComputer : HydraulicVolumeComputerBase
     {
         var forecastEndDate = forecastDataSamples.Forecast.Time.Add(forecastHorizon);
         var lastForecastSampleDate = forecastDataSamples.DataSamples.Max(sample => sample.Time);
-        var forecastEndLimitedByForecastSamples = forecastEndDate.Min(lastForecastSampleDate);
-
-        var endTime = forecastEndLimitedByForecastSamples;
+        var endTime = forecastEndDate.Min(lastForecastSampleDate);
         if (endTime.Minute > 0)
         {
             endTime = endTime.AddHours(1);

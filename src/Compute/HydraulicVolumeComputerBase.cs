@@ -15,7 +15,7 @@ internal abstract class HydraulicVolumeComputerBase
         if (seriesData.Any())
         {
             status = DataSampleStatus.FromPriority(
-                seriesData.Min(cd => cd.Status.Priority));
+                seriesData.Min(s => s.Status.Priority));
         }
 
         return status;
